@@ -1,0 +1,69 @@
+#nullable enable
+
+#region Namespaces
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using Norrelio.Interop.Models;
+
+
+#endregion
+
+namespace RenroRix.ZenlaNia
+{
+    public class ApplicationMain : IExternalApplication
+    {
+
+
+
+
+        public Result OnStartup(UIControlledApplication application)
+        {
+            // The panel name and this assembly are handed to the loader; the assembly is what the
+            // button's command type is resolved against.
+            RevitToolkit.RibbonLoader 톱로더Autoddk_Ribbon = new RevitToolkit.RibbonLoader(Localize.NorrelioName, application, Assembly.GetAssembly(typeof(ApplicationMain)));
+
+
+            List<RevitToolkit.PanelButtonData> buttonDataList = new List<RevitToolkit.PanelButtonData>();
+            List<RevitToolkit.PanelButtonData> buttonDatas = buttonDataList;
+            RevitToolkit.PanelButtonData norrelioButtonData = new RevitToolkit.PanelButtonData();
+            norrelioButtonData.Name = Localize.NorrelioName;
+            norrelioButtonData.Text = Localize.NorrelioText;
+            norrelioButtonData.ToolTip = Localize.NorrelioToolTip;
+            norrelioButtonData.LongDescription = Localize.NorrelioLongDescription;
+            norrelioButtonData.ToolTipImage = Localize.NorrelioToolTipImage;
+            norrelioButtonData.CommandType = typeof(PluginCommands.NorrelioCommand);
+            buttonDatas.Add(norrelioButtonData);
+
+
+            // Buttons go in as separate push buttons; with the split flag false the two trailing
+            // description arguments are never read.
+            톱로더Autoddk_Ribbon.RibbonTabCreate(
+                   Localize.RibbonPanelName, // namespcae의 Localize에서 가져오는거
+                   buttonDataList,
+                   false,
+                   null,
+                   null);
+
+            return Result.Succeeded;
+        }
+
+        public Result OnShutdown(UIControlledApplication application)
+        {
+
+
+
+
+            // Nothing is registered at startup that needs undoing here, so shutdown only reports
+            // success.
+            return Result.Succeeded;
+        }
+    }
+}
