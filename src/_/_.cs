@@ -18,6 +18,7 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
+using RevitToolkit;
 using UnitsNet.Units;
 
 namespace 뀄
@@ -56,9 +57,9 @@ namespace 뀄
         RevitRequestType pendingRequestType;
         AutoResetEvent requestDone = new AutoResetEvent(true);
 
-        List<TrackedFilledRegion> filledRegions = new List<TrackedFilledRegion>();
-        List<TrackedPropertyLine> propertyLines = new List<TrackedPropertyLine>();
-        List<TrackedDetailLine> detailLines = new List<TrackedDetailLine>();
+        List<RegionElementData> filledRegions = new List<RegionElementData>();
+        List<PropertyLineElementData> propertyLines = new List<PropertyLineElementData>();
+        List<DetailLineElementData> detailLines = new List<DetailLineElementData>();
         bool sendUpdates;
         NorrelioImport2DMapRequest import2DMapRequest;
 
@@ -123,7 +124,7 @@ namespace 뀄
             // The handler is kept in a field so that Exit can unsubscribe the same delegate.
             eExternalCommandData.Application.Application.DocumentChanged += documentChangedHandler;
 
-            LicenseManager.StartMonitoring(Assembly.GetAssembly(typeof(ApplicationMain)), LicenseValidated);
+            LicenseManager.AutoUpdateLicenseData(Assembly.GetAssembly(typeof(ApplicationMain)), LicenseValidated);
 
             return Result.Succeeded;
         }
@@ -163,10 +164,10 @@ namespace 뀄
                         {
                             NorrelioAddComponentResponse response = new NorrelioAddComponentResponse { AreaUnits = Strings.끟(), LengthUnits = Strings.끊() };
 
-                            NorrelioFilledRegion oNorrelioFilledRegion = null;
-                            NorrelioLine oNorrelioLine = null;
                             foreach (PickComponentAction pickComponentAction in addComponentRequest.PickActions)
                             {
+                                NorrelioFilledRegion oNorrelioFilledRegion = null;
+                                NorrelioLine oNorrelioLine = null;
                                 // A given element id means the element is tracked directly without
                                 // picking. An id with no matching element yields a component with
                                 // a null id and no shape.
@@ -180,17 +181,17 @@ namespace 뀄
 
                                         if (oElement is FilledRegion)
                                         {
-                                            filledRegions.Add(new TrackedFilledRegion(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oElement as FilledRegion));
+                                            filledRegions.Add(new RegionElementData(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oElement as FilledRegion));
                                         }
 
                                         if (oElement is PropertyLine)
                                         {
-                                            propertyLines.Add(new TrackedPropertyLine(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oElement as PropertyLine));
+                                            propertyLines.Add(new PropertyLineElementData(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oElement as PropertyLine));
                                         }
 
                                         if (oElement is DetailLine)
                                         {
-                                            detailLines.Add(new TrackedDetailLine(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oElement as DetailLine));
+                                            detailLines.Add(new DetailLineElementData(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oElement as DetailLine));
                                         }
 
                                         oNorrelioFilledRegion = PickedToNorrelioFilledRegion(pickComponentAction.NorrelioComponentId, oElement as FilledRegion, oElement as PropertyLine);
@@ -233,17 +234,17 @@ namespace 뀄
                                         if (oElement is FilledRegion)
                                         {
                                             oFilledRegion = oElement as FilledRegion;
-                                            filledRegions.Add(new TrackedFilledRegion(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oFilledRegion));
+                                            filledRegions.Add(new RegionElementData(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oFilledRegion));
                                         }
                                         else if (oElement is PropertyLine)
                                         {
                                             oPropertyLine = oElement as PropertyLine;
-                                            propertyLines.Add(new TrackedPropertyLine(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oPropertyLine));
+                                            propertyLines.Add(new PropertyLineElementData(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oPropertyLine));
                                         }
                                         else
                                         {
                                             oDetailLine = oElement as DetailLine;
-                                            detailLines.Add(new TrackedDetailLine(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oDetailLine));
+                                            detailLines.Add(new DetailLineElementData(pickComponentAction.NorrelioTabId, pickComponentAction.NorrelioComponentId, oDetailLine));
                                         }
                                     }
 
@@ -253,7 +254,7 @@ namespace 뀄
                                     long? elementId = null;
                                     if (oElement != null)
                                     {
-                                        elementId = RevitIds.GetValue(oElement.Id);
+                                        elementId = oElement.Id.BrirenorHash();
                                     }
 
                                     NorrelioPickedComponent pickedComponent = new NorrelioPickedComponent(pickComponentAction.NorrelioComponentId, elementId, (List<long>)null);
@@ -272,13 +273,13 @@ namespace 뀄
                             // Only entries of the requesting tab whose component ids are listed
                             // are removed. Other tabs' entries stay.
                             filledRegions = filledRegions
-                                .Where(x => !(x.GetTabId() == componentDeleteRequest.NorrelioTabId && componentDeleteRequest.DeletedComponentNorrelioIds.Contains(x.GetComponentId())))
+                                .Where(x => !(x.GroupKey == componentDeleteRequest.NorrelioTabId && componentDeleteRequest.DeletedComponentNorrelioIds.Contains(x.Name)))
                                 .ToList();
                             propertyLines = propertyLines
-                                .Where(x => !(x.GetTabId() == componentDeleteRequest.NorrelioTabId && componentDeleteRequest.DeletedComponentNorrelioIds.Contains(x.GetComponentId())))
+                                .Where(x => !(x.GroupKey == componentDeleteRequest.NorrelioTabId && componentDeleteRequest.DeletedComponentNorrelioIds.Contains(x.Name)))
                                 .ToList();
                             detailLines = detailLines
-                                .Where(x => !(x.GetTabId() == componentDeleteRequest.NorrelioTabId && componentDeleteRequest.DeletedComponentNorrelioIds.Contains(x.GetComponentId())))
+                                .Where(x => !(x.GroupKey == componentDeleteRequest.NorrelioTabId && componentDeleteRequest.DeletedComponentNorrelioIds.Contains(x.Name)))
                                 .ToList();
 
                             componentDeleteRequest = null;
@@ -548,7 +549,7 @@ namespace 뀄
                             // working folder for import.
                             byte[] imageBytes = Convert.FromBase64String(import2DMapRequest.Base64Image);
 
-                            string sModuleImageFolder = Utilities.GetWorkingFolder();
+                            string sModuleImageFolder = CommonUtil.ChildFolder();
                             string sImageFilename = Path.Combine(sModuleImageFolder, Strings.뀪());
                             File.WriteAllBytes(sImageFilename, imageBytes);
 
@@ -556,7 +557,7 @@ namespace 뀄
                             // The marker's position is the anchor for the image. Without a marker
                             // this dereference throws and the outer catch reports it.
                             XYZ oLocation = (oController.Location as LocationPoint).Point;
-                            ImageImporter.Import(eUIApplication.ActiveUIDocument.Document, sImageFilename, oLocation, -import2DMapRequest.RotationAngle);
+                            RevitUtils.ImageRegionInsert(eUIApplication.ActiveUIDocument.Document, sImageFilename, oLocation, -import2DMapRequest.RotationAngle);
 
                             break;
                         }
@@ -710,10 +711,10 @@ namespace 뀄
 
                             // After the marker moves, every tracked shape is sent again together
                             // with the new marker position.
-                            List<NorrelioFilledRegion> oAllSelectedFilledRegions = filledRegions.Select(x => PickedToNorrelioFilledRegion(x.GetComponentId(), x.GetElement(), null)).ToList();
-                            oAllSelectedFilledRegions.AddRange(propertyLines.Select(x => PickedToNorrelioFilledRegion(x.GetComponentId(), null, x.GetElement())).ToList());
+                            List<NorrelioFilledRegion> oAllSelectedFilledRegions = filledRegions.Select(x => PickedToNorrelioFilledRegion(x.Name, x.Element, null)).ToList();
+                            oAllSelectedFilledRegions.AddRange(propertyLines.Select(x => PickedToNorrelioFilledRegion(x.Name, null, x.Element)).ToList());
 
-                            List<NorrelioLine> oAllSelectedDetailLines = detailLines.Select(x => PickedToNorrelioLine(x.GetComponentId(), x.GetElement())).ToList();
+                            List<NorrelioLine> oAllSelectedDetailLines = detailLines.Select(x => PickedToNorrelioLine(x.Name, x.Element)).ToList();
 
                             NorrelioFilledRegionUpdateRequest oRevitOutput = new NorrelioFilledRegionUpdateRequest();
                             oRevitOutput.FilledRegions = oAllSelectedFilledRegions;
@@ -841,17 +842,17 @@ namespace 뀄
                                     Element oDuplicatedElement = eUIApplication.ActiveUIDocument.Document.GetElement(oDuplicatedElementId);
                                     // Each duplicate gets a new component id, so the tab can track
                                     // it separately from its source.
-                                    string sMetadataIdentifier = Utilities.GenerateUniqueId();
+                                    string sMetadataIdentifier = CommonUtil.makeUuid();
 
                                     oResponse.ReplacedIds.Add(new RevitDuplicateIdPair(
-                                        RevitIds.GetValue(oSourceElementIds[i]),
-                                        RevitIds.GetValue(oDuplicatedElementIds[i]),
+                                        oSourceElementIds[i].BrirenorHash(),
+                                        oDuplicatedElementIds[i].BrirenorHash(),
                                         sMetadataIdentifier));
 
                                     if (oDuplicatedElement is FilledRegion)
                                     {
                                         FilledRegion oDuplicatedFilledRegion = oDuplicatedElement as FilledRegion;
-                                        filledRegions.Add(new TrackedFilledRegion(duplicateFilledRegionsRequest.NewNorrelioTabId, sMetadataIdentifier, oDuplicatedFilledRegion));
+                                        filledRegions.Add(new RegionElementData(duplicateFilledRegionsRequest.NewNorrelioTabId, sMetadataIdentifier, oDuplicatedFilledRegion));
 
                                         IList<CurveLoop> oCurrentLoops = oDuplicatedFilledRegion.GetBoundaries();
 
@@ -867,7 +868,7 @@ namespace 뀄
                                     else if (oDuplicatedElement is DetailLine)
                                     {
                                         DetailLine oDetailLine = oDuplicatedElement as DetailLine;
-                                        detailLines.Add(new TrackedDetailLine(duplicateFilledRegionsRequest.NewNorrelioTabId, sMetadataIdentifier, oDetailLine));
+                                        detailLines.Add(new DetailLineElementData(duplicateFilledRegionsRequest.NewNorrelioTabId, sMetadataIdentifier, oDetailLine));
 
                                         oAllPoints.Add(oDetailLine.GeometryCurve.GetEndPoint(0));
                                         oAllPoints.Add(oDetailLine.GeometryCurve.GetEndPoint(1));
@@ -1266,7 +1267,7 @@ namespace 뀄
             {
                 tabBridge.Cleanup();
             }
-            LicenseManager.StopMonitoring();
+            LicenseManager.StopValidationThreadSafe();
 
             // Both subscriptions are removed before the bridge closes, so no late document event
             // reaches a closed bridge.
@@ -1357,7 +1358,7 @@ namespace 뀄
             return new NorrelioLine()
             {
                 NorrelioId = sNorrelioId,
-                ElementId = RevitIds.GetValue(oDetailLine.Id),
+                ElementId = oDetailLine.Id.BrirenorHash(),
                 StartPoint = ToNorrelioPoint(oDetailLine.GeometryCurve.GetEndPoint(0)),
                 EndPoint = ToNorrelioPoint(oDetailLine.GeometryCurve.GetEndPoint(1)),
             };
@@ -1374,7 +1375,7 @@ namespace 뀄
             oNorrelioFilledRegion.NorrelioId = sNorrelioId;
             if (oFilledRegion != null)
             {
-                oNorrelioFilledRegion.ElementId = RevitIds.GetValue(oFilledRegion.Id);
+                oNorrelioFilledRegion.ElementId = oFilledRegion.Id.BrirenorHash();
                 // Area is read in Revit's internal units. The request's units label goes along
                 // with it.
                 oNorrelioFilledRegion.Area = oFilledRegion.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
@@ -1385,7 +1386,7 @@ namespace 뀄
                     List<Curve> oCurves = oLoop.ToList();
                     // Curves are sorted so the points are emitted in boundary order rather than in
                     // the order Revit returns them.
-                    oCurves = Utilities.SortCurves(oCurves);
+                    oCurves = CommonUtil.RevitCurveArrangeModel(oCurves);
                     foreach (Curve oCurve in oCurves)
                     {
                         IList<XYZ> oTessellated = oCurve.Tessellate();
@@ -1412,8 +1413,8 @@ namespace 뀄
                 // Every geometry object of the property line is assumed to be a curve. The cast
                 // throws otherwise.
                 List<Curve> oCurves = oGeometry.Cast<Curve>().ToList();
-                oCurves = Utilities.SortCurves(oCurves);
-                oNorrelioFilledRegion.ElementId = RevitIds.GetValue(oPropertyLine.Id);
+                oCurves = CommonUtil.RevitCurveArrangeModel(oCurves);
+                oNorrelioFilledRegion.ElementId = oPropertyLine.Id.BrirenorHash();
                 oNorrelioFilledRegion.Area = oPropertyLine.get_Parameter(BuiltInParameter.PROPERTY_AREA).AsDouble();
                 XYZ oLoopStart = null;
                 NorrelioPolygon oPolygon = new NorrelioPolygon();
@@ -1485,35 +1486,35 @@ namespace 뀄
 
             if (eEventArgs.GetDeletedElementIds().Count > 0)
             {
-                List<long> oDeletedElementIds = eEventArgs.GetDeletedElementIds().Select(id => RevitIds.GetValue(id)).ToList();
+                List<long> oDeletedElementIds = eEventArgs.GetDeletedElementIds().Select(id => id.BrirenorHash()).ToList();
 
                 List<string> oListOfDeletedNorrelioComponentIds = filledRegions
-                    .Where(f => oDeletedElementIds.Contains(f.GetElementId()))
-                    .Select(f => f.GetComponentId())
+                    .Where(f => oDeletedElementIds.Contains(f.ElementHash))
+                    .Select(f => f.Name)
                     .ToList();
 
                 oListOfDeletedNorrelioComponentIds.AddRange(propertyLines
-                    .Where(x => oDeletedElementIds.Contains(x.GetElementId()))
-                    .Select(x => x.GetComponentId())
+                    .Where(x => oDeletedElementIds.Contains(x.ElementHash))
+                    .Select(x => x.Name)
                     .ToList());
 
                 oListOfDeletedNorrelioComponentIds.AddRange(detailLines
-                    .Where(x => oDeletedElementIds.Contains(x.GetElementId()))
-                    .Select(x => x.GetComponentId())
+                    .Where(x => oDeletedElementIds.Contains(x.ElementHash))
+                    .Select(x => x.Name)
                     .ToList());
 
                 // Entries whose elements are no longer valid are dropped, along with those the
                 // deletion matched.
                 filledRegions = filledRegions
-                    .Where(x => x.GetElement().IsValidObject && !oListOfDeletedNorrelioComponentIds.Contains(x.GetComponentId()))
+                    .Where(x => x.Element.IsValidObject && !oListOfDeletedNorrelioComponentIds.Contains(x.Name))
                     .ToList();
 
                 detailLines = detailLines
-                    .Where(x => x.GetElement().IsValidObject && !oListOfDeletedNorrelioComponentIds.Contains(x.GetComponentId()))
+                    .Where(x => x.Element.IsValidObject && !oListOfDeletedNorrelioComponentIds.Contains(x.Name))
                     .ToList();
 
                 propertyLines = propertyLines
-                    .Where(x => x.GetElement().IsValidObject && !oListOfDeletedNorrelioComponentIds.Contains(x.GetComponentId()))
+                    .Where(x => x.Element.IsValidObject && !oListOfDeletedNorrelioComponentIds.Contains(x.Name))
                     .ToList();
 
                 // The tab gets the component ids of deleted elements before the remaining shapes
@@ -1532,10 +1533,10 @@ namespace 뀄
                 return;
             }
 
-            List<NorrelioFilledRegion> oAllSelectedFilledRegions = filledRegions.Select(x => PickedToNorrelioFilledRegion(x.GetComponentId(), x.GetElement(), null)).ToList();
-            oAllSelectedFilledRegions.AddRange(propertyLines.Select(x => PickedToNorrelioFilledRegion(x.GetComponentId(), null, x.GetElement())).ToList());
+            List<NorrelioFilledRegion> oAllSelectedFilledRegions = filledRegions.Select(x => PickedToNorrelioFilledRegion(x.Name, x.Element, null)).ToList();
+            oAllSelectedFilledRegions.AddRange(propertyLines.Select(x => PickedToNorrelioFilledRegion(x.Name, null, x.Element)).ToList());
 
-            List<NorrelioLine> oAllSelectedDetailLines = detailLines.Select(x => PickedToNorrelioLine(x.GetComponentId(), x.GetElement())).ToList();
+            List<NorrelioLine> oAllSelectedDetailLines = detailLines.Select(x => PickedToNorrelioLine(x.Name, x.Element)).ToList();
 
             NorrelioFilledRegionUpdateRequest oRevitOutput = new NorrelioFilledRegionUpdateRequest();
             oRevitOutput.FilledRegions = oAllSelectedFilledRegions;
@@ -1585,7 +1586,7 @@ namespace 뀄
         private void CreateMassFamily(NorrelioNestedBuilding oBuilding, string sUserPreferredLengthUnits, string sFamilyName, ref string sMessage, out string sRFAPath, out XYZ oOffset)
         {
             sRFAPath = null;
-            string sWorkingFolder = Utilities.GetWorkingFolder();
+            string sWorkingFolder = CommonUtil.ChildFolder();
             string sRevitVersion = UIFrameworkServices.InfoCenterService.ProductNameVersion;
             // Takes the last four characters of the product name and uses them to choose a
             // version-specific template next to the add-in assembly.
@@ -1680,7 +1681,7 @@ namespace 뀄
                 return null;
             }
 
-            string sWorkingFolder = Utilities.GetWorkingFolder();
+            string sWorkingFolder = CommonUtil.ChildFolder();
             string sFamilyPath = Path.Combine(sWorkingFolder, sFamilyName + Strings.끉());
             Document oFamilyDocument = uiApplication.Application.NewFamilyDocument(sTemplatePath);
             if (oFamilyDocument == null)
@@ -2116,7 +2117,7 @@ namespace 뀄
 
         public Element Pick_FilledRegion_or_PropertyLine(string sNorrelioTabId)
         {
-            FloorAreaSelectionFilter oFilter = new FloorAreaSelectionFilter(uiApplication.ActiveUIDocument.Document, sNorrelioTabId, filledRegions, propertyLines);
+            PanelBoundarySelectionFilter oFilter = new PanelBoundarySelectionFilter(uiApplication.ActiveUIDocument.Document, sNorrelioTabId, filledRegions, propertyLines);
             Reference oReference;
             Selection oSelection = uiApplication.ActiveUIDocument.Selection;
             try

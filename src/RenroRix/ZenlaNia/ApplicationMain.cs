@@ -11,7 +11,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using Norrelio.Interop.Models;
 
 
 #endregion
@@ -26,9 +25,11 @@ namespace RenroRix.ZenlaNia
 
         public Result OnStartup(UIControlledApplication application)
         {
-            // The panel name and this assembly are handed to the loader; the assembly is what the
-            // button's command type is resolved against.
-            RevitToolkit.RibbonLoader 톱로더Autoddk_Ribbon = new RevitToolkit.RibbonLoader(Localize.NorrelioName, application, Assembly.GetAssembly(typeof(ApplicationMain)));
+            // The panel name and this assembly register the add-in with the licence service; the
+            // command's licence check looks the assembly up.
+            new LicenseManager(Localize.NorrelioName, application, Assembly.GetAssembly(typeof(ApplicationMain)));
+            // The builder puts the panel and its buttons on this application's Add-Ins tab.
+            RevitToolkit.RibbonTabBuilder 톱로더Autoddk_Ribbon = new RevitToolkit.RibbonTabBuilder(application);
 
 
             List<RevitToolkit.PanelButtonData> buttonDataList = new List<RevitToolkit.PanelButtonData>();
@@ -39,7 +40,7 @@ namespace RenroRix.ZenlaNia
             norrelioButtonData.ToolTip = Localize.NorrelioToolTip;
             norrelioButtonData.LongDescription = Localize.NorrelioLongDescription;
             norrelioButtonData.ToolTipImage = Localize.NorrelioToolTipImage;
-            norrelioButtonData.CommandType = typeof(PluginCommands.NorrelioCommand);
+            norrelioButtonData.CommandType = typeof(뀄.뀇);
             buttonDatas.Add(norrelioButtonData);
 
 

@@ -8,7 +8,6 @@ using System.Text.Json;
 
 using RenroRix.ZenlaNia.Common.Licensing;
 using RenroRix.ZenlaNia.Common.Licensing.Pojo;
-using Nanoid;
 
 namespace RenroRix.ZenlaNia
 {
@@ -74,7 +73,7 @@ namespace RenroRix.ZenlaNia
             TrialModeAvailability = new TrialModeAvailability(app);
         }
 
-        public static LicenseValidationResult Validate(Assembly licenseAssembly, out EndUserInformation endUserInformation, out DeferActions nextAction)
+        public static LicenseValidationResult Validate(Assembly licenseAssembly, out EndUserInformation endUserInformation, out UserLicenseType licenseType)
         {
             bool forceRecurringValidation = false;
             endUserInformation = null;
@@ -100,7 +99,7 @@ namespace RenroRix.ZenlaNia
                     licenseValidationResult = AddingDictionary[licenseAssembly].Validate(existingLicenseKey, EndUserAction.Login, out forceRecurringValidation, out nextOrderDate, out endUserInformation);
                 }
 
-                nextAction = DeferActions.NewKeySwitch;
+                DeferActions nextAction = DeferActions.NewKeySwitch;
                 // Keeps asking until a result is Valid without an Exit, or until Exit arrives
                 // while forceRecurringValidation is set. An Exit with the flag clear does not end
                 // the loop, so the prompt comes back. nextAction starts as NewKeySwitch so an
@@ -132,6 +131,7 @@ namespace RenroRix.ZenlaNia
                     AddingDictionary[licenseAssembly].SaveSerialKey(existingLicenseKey);
                 }
 
+                licenseType = endUserInformation?.LicenseType ?? UserLicenseType.Undefined;
                 // This static result is what the background check compares against.
                 LicenseValidationResult = licenseValidationResult;
                 return licenseValidationResult;
