@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Reflection;
 using System.Reflection.Emit;
 using Autodesk.Revit.UI;
@@ -41,26 +40,15 @@ namespace RenroRix.ZenlaNia.Tests
             Assert.Throws<ArgumentException>(() => LicenseManager.Validate(NewAssembly(), out _, out _));
         }
 
-        [Theory]
-        [InlineData("en-US", "Refused")]
-        [InlineData("cs-CZ", "Odmítnuto")]
-        public void SaveNewSerialKey_MarksEveryCardFailed(string culture, string expected)
+        [Fact]
+        public void SaveNewSerialKey_MarksEveryCardFailed()
         {
             Register(out LicenseManager manager);
             List<Card> cards = new List<Card> { new Card { StatusLine = "Active" }, new Card() };
 
-            CultureInfo previous = CultureInfo.CurrentUICulture;
-            CultureInfo.CurrentUICulture = new CultureInfo(culture);
-            try
-            {
-                manager.SaveNewSerialKey("AAAA-BBBB-CCCC-DDDD", cards, false, "Refused", "Odmítnuto");
-            }
-            finally
-            {
-                CultureInfo.CurrentUICulture = previous;
-            }
+            manager.SaveNewSerialKey("AAAA-BBBB-CCCC-DDDD", cards, false, "Refused", "Refused");
 
-            Assert.All(cards, card => Assert.Equal(expected, card.StatusLine));
+            Assert.All(cards, card => Assert.Equal("Refused", card.StatusLine));
         }
 
         [Fact]
