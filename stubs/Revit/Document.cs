@@ -48,7 +48,6 @@ namespace Autodesk.Revit.DB
 
         internal Autodesk.Revit.ApplicationServices.Application Application { get; }
         internal bool IsFamilyDocument { get; }
-        internal bool IsClosed { get; private set; }
         internal Transaction OpenTransaction { get; set; }
 
         internal IEnumerable<Element> Elements
@@ -144,8 +143,7 @@ namespace Autodesk.Revit.DB
 
         public bool Close(bool saveModified)
         {
-            DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(this));
-            IsClosed = true;
+            DocumentClosing?.Invoke(this, new DocumentClosingEventArgs());
             return true;
         }
 
@@ -211,17 +209,14 @@ namespace Autodesk.Revit.DB
         private List<Element> snapshot;
 
         public Transaction(Document document)
-            : this(document, null)
         {
+            this.document = document;
         }
 
         public Transaction(Document document, string name)
+            : this(document)
         {
-            this.document = document;
-            Name = name;
         }
-
-        internal string Name { get; private set; }
 
         public void Start()
         {
@@ -231,7 +226,6 @@ namespace Autodesk.Revit.DB
 
         public void Start(string name)
         {
-            Name = name;
             Start();
         }
 
@@ -241,7 +235,7 @@ namespace Autodesk.Revit.DB
             CheckStarted();
             List<ElementId> deleted = document.EndTransaction();
             snapshot = null;
-            document.Application.RaiseDocumentChanged(document, deleted);
+            document.Application.RaiseDocumentChanged(deleted);
         }
 
         public void RollBack()
@@ -384,13 +378,10 @@ namespace Autodesk.Revit.DB.Events
     {
         private readonly List<ElementId> deleted;
 
-        internal DocumentChangedEventArgs(Document document, List<ElementId> deleted)
+        internal DocumentChangedEventArgs(List<ElementId> deleted)
         {
-            Document = document;
             this.deleted = deleted;
         }
-
-        internal Document Document { get; }
 
         public ICollection<ElementId> GetDeletedElementIds()
         {
@@ -400,12 +391,9 @@ namespace Autodesk.Revit.DB.Events
 
     public class DocumentClosingEventArgs : EventArgs
     {
-        internal DocumentClosingEventArgs(Document document)
+        internal DocumentClosingEventArgs()
         {
-            Document = document;
         }
-
-        internal Document Document { get; }
     }
 }
 
@@ -430,9 +418,9 @@ namespace Autodesk.Revit.ApplicationServices
             return new Document(this, true);
         }
 
-        internal void RaiseDocumentChanged(Document document, List<ElementId> deleted)
+        internal void RaiseDocumentChanged(List<ElementId> deleted)
         {
-            DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document, deleted));
+            DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(deleted));
         }
     }
 }
@@ -517,7 +505,7 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The curve does not lie in the sketch plane.");
             }
 
-            return document.Add(new ModelCurve { GeometryCurve = curve, SketchPlane = sketchPlane });
+            return document.Add(new ModelCurve { GeometryCurve = curve });
         }
 
         // The profile's curves come from the referenced curve elements; the solid is a plain object.
@@ -531,7 +519,7 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.ArgumentException("An extrusion needs curve references and a direction.");
             }
 
-            return document.Add(new Form { Solid = new Solid(curves, direction) });
+            return document.Add(new Form { Solid = new Solid() });
         }
     }
 }

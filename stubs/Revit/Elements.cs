@@ -1,5 +1,4 @@
 // Stand-in for Revit's API: element ids, elements and element types, for building and running the add-in without Revit.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -56,13 +55,11 @@ namespace Autodesk.Revit.DB
 
     public class Category
     {
-        internal Category(string name, BuiltInCategory? builtIn = null)
+        internal Category(BuiltInCategory? builtIn = null)
         {
-            Name = name;
             BuiltIn = builtIn;
         }
 
-        internal string Name { get; }
         internal BuiltInCategory? BuiltIn { get; }
     }
 
@@ -95,7 +92,7 @@ namespace Autodesk.Revit.DB
         }
 
         public ElementId Id { get; internal set; }
-        public Category Category { get; internal set; }
+        public Category Category { get; }
         public virtual string Name { get; set; } = "";
         public bool IsValidObject { get; internal set; } = true;
         public ElementId OwnerViewId { get; internal set; } = ElementId.InvalidElementId;
@@ -136,8 +133,6 @@ namespace Autodesk.Revit.DB
             if (Location is LocationPoint point)
             {
                 point.Point = transform.OfPoint(point.Point);
-                XYZ turned = transform.OfVector(XYZ.BasisX);
-                point.Rotation += Math.Atan2(turned.Y, turned.X);
             }
         }
 
@@ -196,7 +191,6 @@ namespace Autodesk.Revit.DB
         }
 
         public XYZ Point { get; internal set; }
-        internal double Rotation { get; set; }
     }
 
     public class ElementType : Element
@@ -223,14 +217,7 @@ namespace Autodesk.Revit.DB
     {
         public Color(byte red, byte green, byte blue)
         {
-            Red = red;
-            Green = green;
-            Blue = blue;
         }
-
-        internal byte Red { get; }
-        internal byte Green { get; }
-        internal byte Blue { get; }
     }
 
     public class FilledRegionType : ElementType
@@ -362,7 +349,6 @@ namespace Autodesk.Revit.DB
         {
             GeometryCurve = GeometryCurve.CreateTransformed(transform).WithReference(GeometryCurve.Reference);
         }
-
     }
 
     public class DetailCurve : CurveElement
@@ -384,8 +370,6 @@ namespace Autodesk.Revit.DB
         internal ModelCurve()
         {
         }
-
-        internal SketchPlane SketchPlane { get; set; }
     }
 
     public class SketchPlane : Element
@@ -473,7 +457,7 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        public bool IsTemplate { get; internal set; }
+        public bool IsTemplate { get; }
     }
 
     public class ViewPlan : View
@@ -552,7 +536,6 @@ namespace Autodesk.Revit.DB
         }
 
         internal Solid Solid { get; private set; }
-        internal List<Transform> Moves { get; private set; } = new List<Transform>();
 
         public static FreeFormElement Create(Document document, Solid solid)
         {
@@ -563,18 +546,6 @@ namespace Autodesk.Revit.DB
         {
             return new[] { Solid };
         }
-
-        internal override void TransformBy(Transform transform)
-        {
-            Moves.Add(transform);
-        }
-
-        internal override Element Copy()
-        {
-            FreeFormElement copy = (FreeFormElement)base.Copy();
-            copy.Moves = Moves.ToList();
-            return copy;
-        }
     }
 
     public class Toposolid : Element
@@ -583,9 +554,6 @@ namespace Autodesk.Revit.DB
             : base(Categories.Toposolid)
         {
         }
-
-        internal List<XYZ> Points { get; private set; }
-        internal ElementId LevelId { get; private set; }
 
         public static Toposolid Create(Document document, IList<XYZ> points, ElementId typeId, ElementId levelId)
         {
@@ -605,12 +573,7 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("levelId is not a level.");
             }
 
-            return document.Add(new Toposolid { Points = points.ToList(), TypeId = typeId, LevelId = levelId });
-        }
-
-        internal override void TransformBy(Transform transform)
-        {
-            Points = Points.Select(transform.OfPoint).ToList();
+            return document.Add(new Toposolid { TypeId = typeId });
         }
     }
 
@@ -630,13 +593,9 @@ namespace Autodesk.Revit.DB
         public FillPattern(string name, FillPatternTarget target, FillPatternHostOrientation hostOrientation)
         {
             Name = name;
-            Target = target;
-            HostOrientation = hostOrientation;
         }
 
         internal string Name { get; }
-        internal FillPatternTarget Target { get; }
-        internal FillPatternHostOrientation HostOrientation { get; }
 
         public bool IsSolidFill
         {
@@ -674,13 +633,9 @@ namespace Autodesk.Revit.DB
         public ImageTypeOptions(string path, bool useRelativePath, ImageTypeSource sourceType)
         {
             Path = path;
-            UseRelativePath = useRelativePath;
-            SourceType = sourceType;
         }
 
         internal string Path { get; }
-        internal bool UseRelativePath { get; }
-        internal ImageTypeSource SourceType { get; }
     }
 
     public class ImageType : ElementType
@@ -690,8 +645,6 @@ namespace Autodesk.Revit.DB
         {
         }
 
-        internal string Path { get; private set; }
-
         public static ImageType Create(Document document, ImageTypeOptions options)
         {
             if (!File.Exists(options.Path))
@@ -699,7 +652,7 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The image file does not exist: " + options.Path);
             }
 
-            return document.Add(new ImageType { Path = options.Path, Name = System.IO.Path.GetFileName(options.Path) });
+            return document.Add(new ImageType { Name = System.IO.Path.GetFileName(options.Path) });
         }
     }
 
@@ -713,11 +666,9 @@ namespace Autodesk.Revit.DB
         public ImagePlacementOptions(XYZ location, BoxPlacement placementPoint)
         {
             Location = location;
-            PlacementPoint = placementPoint;
         }
 
         internal XYZ Location { get; }
-        internal BoxPlacement PlacementPoint { get; }
     }
 
     public class ImageInstance : Element
@@ -750,15 +701,15 @@ namespace Autodesk.Revit.DB
 
     internal static class Categories
     {
-        internal static readonly Category DetailItems = new Category("Detail Items");
-        internal static readonly Category PropertyLines = new Category("Property Lines");
-        internal static readonly Category Lines = new Category("Lines");
-        internal static readonly Category DetailGroups = new Category("Detail Groups");
-        internal static readonly Category Levels = new Category("Levels", BuiltInCategory.OST_Levels);
-        internal static readonly Category Views = new Category("Views");
-        internal static readonly Category Mass = new Category("Mass");
-        internal static readonly Category Toposolid = new Category("Toposolid", BuiltInCategory.OST_Toposolid);
-        internal static readonly Category RasterImages = new Category("Raster Images");
+        internal static readonly Category DetailItems = new Category();
+        internal static readonly Category PropertyLines = new Category();
+        internal static readonly Category Lines = new Category();
+        internal static readonly Category DetailGroups = new Category();
+        internal static readonly Category Levels = new Category(BuiltInCategory.OST_Levels);
+        internal static readonly Category Views = new Category();
+        internal static readonly Category Mass = new Category();
+        internal static readonly Category Toposolid = new Category(BuiltInCategory.OST_Toposolid);
+        internal static readonly Category RasterImages = new Category();
     }
 }
 

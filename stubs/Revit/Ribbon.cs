@@ -72,11 +72,9 @@ namespace Autodesk.Revit.UI
     {
         public ContextualHelp(ContextualHelpType helpType, string helpPath)
         {
-            HelpType = helpType;
             HelpPath = helpPath;
         }
 
-        internal ContextualHelpType HelpType { get; }
         public string HelpPath { get; }
     }
 
@@ -85,14 +83,12 @@ namespace Autodesk.Revit.UI
     {
         private object toolTipImage;
 
-        internal RibbonItemData(string name, string text)
+        internal RibbonItemData(string name)
         {
             Name = name;
-            Text = text;
         }
 
         public string Name { get; }
-        public string Text { get; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
 
@@ -116,7 +112,7 @@ namespace Autodesk.Revit.UI
         private object largeImage;
 
         public PushButtonData(string name, string text, string assemblyName, string className)
-            : base(name, text)
+            : base(name)
         {
             AssemblyName = assemblyName;
             ClassName = className;
@@ -141,7 +137,7 @@ namespace Autodesk.Revit.UI
     public class SplitButtonData : RibbonItemData
     {
         public SplitButtonData(string name, string text)
-            : base(name, text)
+            : base(name)
         {
         }
     }
@@ -239,7 +235,7 @@ namespace Autodesk.Windows
         {
         }
 
-        public object ToolTip { get; set; } = new RibbonToolTip();
+        public object ToolTip { get; } = new RibbonToolTip();
     }
 
     public class RibbonToolTip

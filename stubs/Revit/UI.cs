@@ -23,10 +23,7 @@ namespace Autodesk.Revit.Attributes
     {
         public TransactionAttribute(TransactionMode mode)
         {
-            Mode = mode;
         }
-
-        public TransactionMode Mode { get; }
     }
 }
 
@@ -54,8 +51,7 @@ namespace Autodesk.Revit.UI
     public enum Result
     {
         Succeeded,
-        Failed,
-        Cancelled
+        Failed
     }
 
     public interface IExternalCommand
@@ -148,8 +144,6 @@ namespace Autodesk.Revit.UI
         public Document Document { get; }
         public Selection.Selection Selection { get; }
 
-        internal ElementId ShownElementId { get; private set; }
-
         public View ActiveView
         {
             get
@@ -183,8 +177,6 @@ namespace Autodesk.Revit.UI
             {
                 throw new Autodesk.Revit.Exceptions.ArgumentException("No element with id " + elementId + " in the document.");
             }
-
-            ShownElementId = elementId;
         }
     }
 
@@ -197,13 +189,9 @@ namespace Autodesk.Revit.UI
 
         public ElementId ViewId { get; }
 
-        internal XYZ ZoomCorner1 { get; private set; }
-        internal XYZ ZoomCorner2 { get; private set; }
-
+        // Nothing is drawn, so there is nothing to zoom.
         public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
         {
-            ZoomCorner1 = viewCorner1;
-            ZoomCorner2 = viewCorner2;
         }
     }
 }
@@ -231,7 +219,6 @@ namespace Autodesk.Revit.UI.Selection
     public class Selection
     {
         private readonly UIDocument document;
-        private List<ElementId> selected = new List<ElementId>();
 
         internal Selection(UIDocument document)
         {
@@ -258,13 +245,6 @@ namespace Autodesk.Revit.UI.Selection
 
         public void SetElementIds(ICollection<ElementId> elementIds)
         {
-            selected = elementIds.ToList();
-        }
-
-        // Reader for hosts and tests: what the add-in selected last.
-        public ICollection<ElementId> GetElementIds()
-        {
-            return selected.ToList();
         }
     }
 }

@@ -23,7 +23,7 @@ namespace RenroRix.ZenlaNia
         {
             string sPort = Environment.GetEnvironmentVariable(PortVariable);
             server = new WebSocketServer(IPAddress.Loopback, string.IsNullOrEmpty(sPort) ? DefaultPort : int.Parse(sPort));
-            server.AddWebSocketService(ServicePath, () => new TabSession(dispatcher));
+            server.AddWebSocketService<TabSession>(ServicePath, oSession => oSession.Dispatcher = dispatcher);
             server.Start();
         }
 
@@ -77,12 +77,7 @@ namespace RenroRix.ZenlaNia
 
         private class TabSession : WebSocketBehavior
         {
-            private readonly Action<RevitRequestType, JsonElement> dispatcher;
-
-            public TabSession(Action<RevitRequestType, JsonElement> dispatcher)
-            {
-                this.dispatcher = dispatcher;
-            }
+            public Action<RevitRequestType, JsonElement> Dispatcher { get; set; }
 
             protected override void OnMessage(MessageEventArgs e)
             {
@@ -92,7 +87,7 @@ namespace RenroRix.ZenlaNia
                     // A type that names no request is ignored.
                     if (Enum.TryParse(oRoot.GetProperty("Type").GetString(), out RevitRequestType eRequestType))
                     {
-                        dispatcher(eRequestType, oRoot.TryGetProperty("Payload", out JsonElement oPayload) ? oPayload.Clone() : default);
+                        Dispatcher(eRequestType, oRoot.TryGetProperty("Payload", out JsonElement oPayload) ? oPayload.Clone() : default);
                     }
                 }
             }
