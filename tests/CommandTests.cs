@@ -48,8 +48,8 @@ namespace RenroRix.ZenlaNia.Tests
         [Fact]
         public void FilledRegionWithAHole_GivesOnePolygonALoopInBoundaryOrder()
         {
-            // The outer loop's bottom edge comes in two collinear pieces.
-            CurveLoop oOuter = Loop(new XYZ(0, 0, 0), new XYZ(5, 0, 0), new XYZ(10, 0, 0), new XYZ(10, 10, 0), new XYZ(0, 10, 0));
+            // The outer loop begins with its bottom edge in three collinear pieces.
+            CurveLoop oOuter = Loop(new XYZ(0, 0, 0), new XYZ(3, 0, 0), new XYZ(6, 0, 0), new XYZ(10, 0, 0), new XYZ(10, 10, 0), new XYZ(0, 10, 0));
             CurveLoop oHole = Loop(new XYZ(4, 4, 0), new XYZ(6, 4, 0), new XYZ(6, 6, 0), new XYZ(4, 6, 0));
             ElementId oTypeId = new FilteredElementCollector(document).OfClass(typeof(FilledRegionType)).First().Id;
             FilledRegion oRegion = FilledRegion.Create(document, oTypeId, document.ActiveView.Id, new List<CurveLoop>() { oOuter, oHole });
@@ -66,15 +66,19 @@ namespace RenroRix.ZenlaNia.Tests
         }
 
         [Fact]
-        public void PropertyLine_GivesItsLoopAndArea()
+        public void PropertyLineOfTwoLoops_GivesAPolygonEachInLoopOrderAndTheArea()
         {
-            PropertyLine oPropertyLine = PropertyLine.Create(document, Loop(new XYZ(0, 0, 0), new XYZ(20, 0, 0), new XYZ(20, 30, 0), new XYZ(0, 30, 0)).ToList());
+            List<Curve> oCurves = Loop(new XYZ(0, 0, 0), new XYZ(20, 0, 0), new XYZ(20, 30, 0), new XYZ(0, 30, 0)).ToList();
+            oCurves.AddRange(Loop(new XYZ(50, 0, 0), new XYZ(51, 0, 0), new XYZ(51, 1, 0), new XYZ(50, 1, 0)));
+            PropertyLine oPropertyLine = PropertyLine.Create(document, oCurves);
 
             NorrelioFilledRegion oResult = command.PickedToNorrelioFilledRegion("p1", null, oPropertyLine);
 
             Assert.Equal(oPropertyLine.Id.IntegerValue, oResult.ElementId);
-            Assert.Equal(600, oResult.Area, 6);
-            AssertPoints(Assert.Single(oResult.Polygons), (0, 0), (20, 0), (20, 30), (0, 30));
+            Assert.Equal(601, oResult.Area, 6);
+            Assert.Equal(2, oResult.Polygons.Count);
+            AssertPoints(oResult.Polygons[0], (0, 0), (20, 0), (20, 30), (0, 30));
+            AssertPoints(oResult.Polygons[1], (50, 0), (51, 0), (51, 1), (50, 1));
             Assert.Null(command.PickedToNorrelioFilledRegion("none", null, null));
         }
 

@@ -26,9 +26,9 @@ namespace RenroRix.ZenlaNia.Tests
                 List<IDictionary<string, object>> oRows = MiniExcel.Query(sPath, useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
                 Assert.Equal(2, oRows.Count);
                 Assert.Equal("A", oRows[0]["Part"]);
-                Assert.Equal(12.5, Convert.ToDouble(oRows[0]["Area"]));
+                Assert.Equal(12.5, oRows[0]["Area"]);
                 Assert.Equal("B", oRows[1]["Part"]);
-                Assert.Equal(3, Convert.ToDouble(oRows[1]["Area"]));
+                Assert.Equal(3d, oRows[1]["Area"]);
             }
             finally
             {

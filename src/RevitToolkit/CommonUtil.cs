@@ -64,9 +64,9 @@ namespace RevitToolkit
                     Line uniteLine = Plinerenge_CombineLinear(curve0 as Line, curve1 as Line); // 병합 라인 생성
                     curver[index] = uniteLine; // 첫번째 라인교체
                     curver.RemoveAt(index + 1); // 두번째 라인 삭제
-                    // Restarting at 0 lets newly adjacent pairs be merged; the loop's increment
-                    // then resumes at index 1, so pair 0-1 is not rechecked.
-                    index = 0;
+                    // Restarting at -1 lets the loop's increment resume at 0, so newly adjacent
+                    // pairs, pair 0-1 among them, are merged too.
+                    index = -1;
                 }
             }
 
@@ -74,10 +74,12 @@ namespace RevitToolkit
             curver.RemoveAt(0); // 삭제
 
             // Each pass attaches one curve whose start or end meets the last chained end; reversed
-            // curves keep the chain directed.
+            // curves keep the chain directed. When a pass attaches none, the first remaining curve
+            // starts the next chain, so several loops follow one another.
             while (curver.Count > 0)
             {
                 Curve 비교대상 = _CurveList[_CurveList.Count - 1];
+                int nCount = curver.Count;
                 for (var n = 0; n < curver.Count; n++)
                 {
                     Curve curve = curver[n];
@@ -93,6 +95,12 @@ namespace RevitToolkit
                         curver.RemoveAt(n); // 대상라인 삭제
                         break;
                     }
+                }
+
+                if (curver.Count == nCount)
+                {
+                    _CurveList.Add(curver[0]);
+                    curver.RemoveAt(0);
                 }
             }
 

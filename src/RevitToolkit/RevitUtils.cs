@@ -63,7 +63,7 @@ namespace RevitToolkit
                 {
                     // This match depends on the exact English text of the Revit message; any other
                     // wording falls through to the generic error box.
-                    if (e.Message.Contains("The active view does not support the curreCategorynt operation"))
+                    if (e.Message.Contains("The active view does not support the current operation"))
                     {
 
                         MessageBox.Show(Localize.ImageMakeError);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
@@ -70,11 +71,13 @@ namespace 뀄
         }
 
         /// <summary>
-        /// Writes the report's rows to the file, one column a key.
+        /// Writes the report's rows to the file, one column a key; the tab's numbers stay numbers.
         /// </summary>
         public void GenerateExcelReport(GenerateExcelRequest oRequest, string sPath)
         {
-            MiniExcel.SaveAs(sPath, oRequest.Rows, overwriteFile: true);
+            MiniExcel.SaveAs(sPath, oRequest.Rows.Select(d => d.ToDictionary(p => p.Key, p => p.Value is JsonElement o
+                ? (o.ValueKind == JsonValueKind.Number ? o.GetDouble() : (object)o.ToString())
+                : p.Value)), overwriteFile: true);
         }
     }
 }

@@ -978,22 +978,22 @@ namespace 뀄
 
                 List<XYZ> oVertices = new List<XYZ>();
                 // Half extents centre the sample grid on the origin before rotation. Width comes
-                // from the length of Elevations[0] and length from the length of Elevations[1]; X
-                // is offset by the half length and Y by the half width.
+                // from the column count along Y and length from the row count along X; X is offset
+                // by the half length and Y by the half width.
                 double dHalfWidth = dHorizontalGridSpacing * generateTopographyRequest.Elevations[0].Length / 2;
-                double dHalfLength = dHorizontalGridSpacing * generateTopographyRequest.Elevations[1].Length / 2;
+                double dHalfLength = dHorizontalGridSpacing * generateTopographyRequest.Elevations.Length / 2;
 
                 double dCurrX = 0;
                 double dCurrY = 0;
 
                 // The elevation of the middle grid sample is the reference that later ends up at
                 // the marker's height.
-                double dTopographyElevation = generateTopographyRequest.Elevations[generateTopographyRequest.Elevations[0].Length / 2][generateTopographyRequest.Elevations[1].Length / 2];
+                double dTopographyElevation = generateTopographyRequest.Elevations[generateTopographyRequest.Elevations.Length / 2][generateTopographyRequest.Elevations[0].Length / 2];
                 double dMinElevation = double.MaxValue;
 
-                for (int i = 0; i < generateTopographyRequest.Elevations[0].Length; i++)
+                for (int i = 0; i < generateTopographyRequest.Elevations.Length; i++)
                 {
-                    for (int j = 0; j < generateTopographyRequest.Elevations[1].Length; j++)
+                    for (int j = 0; j < generateTopographyRequest.Elevations[0].Length; j++)
                     {
                         if (generateTopographyRequest.Elevations[i][j] < dMinElevation)
                         {
@@ -1007,10 +1007,10 @@ namespace 뀄
                 // and no vertex is negative.
                 dTopographyElevation = UnitsNet.Length.From(dTopographyElevation, norrelioUnit).As(revitUnit) - dMinElevation;
 
-                for (int i = 0; i < generateTopographyRequest.Elevations[0].Length; i++)
+                for (int i = 0; i < generateTopographyRequest.Elevations.Length; i++)
                 {
                     dCurrY = 0;
-                    for (int j = 0; j < generateTopographyRequest.Elevations[1].Length; j++)
+                    for (int j = 0; j < generateTopographyRequest.Elevations[0].Length; j++)
                     {
                         double dCurrZ = UnitsNet.Length.From(generateTopographyRequest.Elevations[i][j], norrelioUnit).As(revitUnit);
                         dCurrZ = dCurrZ - dMinElevation;
@@ -1732,9 +1732,9 @@ namespace 뀄
             XYZ oTilt = oRotatedLine.GetEndPoint(1).Normalize();
             XYZ oStartTop = oStart + oTilt * dLength;
             XYZ oEndTop = oEnd + oTilt * dLength;
-            // Thickness is floored at 0.5, so a zero or negative thickness still gives a valid
-            // extrusion.
-            double dThickness = Math.Max(0.5, oAngularPlane.Thickness);
+            // Thickness is converted to feet like the other lengths, then floored at 0.5, so a
+            // zero or negative thickness still gives a valid extrusion.
+            double dThickness = Math.Max(0.5, UnitsNet.Length.From(oAngularPlane.Thickness, norrelioUnit).As(revitUnit));
             XYZ oThicknessVector = oDirection.Normalize().CrossProduct(oTilt).Normalize() * dThickness;
             // The extrusion vector is perpendicular to the plane. Its sign is forced so it points
             // upwards whichever way the cross product came out.

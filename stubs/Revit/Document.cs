@@ -10,12 +10,12 @@ using Autodesk.Revit.DB.Structure;
 
 namespace Autodesk.Revit.DB
 {
-    // Keeps its elements in memory; ids increase from 1 and are never reused.
+    // Keeps its elements in memory; ids increase from 1 across all documents and are never reused.
     public class Document
     {
         private List<Element> elements = new List<Element>();
         private List<ElementId> deletedSinceStart = new List<ElementId>();
-        private long nextId = 1;
+        private static long nextId = 1;
         private readonly Autodesk.Revit.Creation.FamilyItemFactory familyCreate;
 
         internal Document(Autodesk.Revit.ApplicationServices.Application application, bool isFamilyDocument)

@@ -25,6 +25,8 @@ namespace RenroRix.ZenlaNia
 
         public Result OnStartup(UIControlledApplication application)
         {
+            // Lets Revit's process find the add-in's own DLLs in its folder.
+            RevitToolkit.CommonUtil.DllAdd();
             // The panel name and this assembly register the add-in with the licence service; the
             // command's licence check looks the assembly up.
             new LicenseManager(Localize.NorrelioName, application, Assembly.GetAssembly(typeof(ApplicationMain)));
@@ -62,8 +64,7 @@ namespace RenroRix.ZenlaNia
 
 
 
-            // Nothing is registered at startup that needs undoing here, so shutdown only reports
-            // success.
+            RevitToolkit.CommonUtil.DllRemove();
             return Result.Succeeded;
         }
     }
