@@ -47,7 +47,7 @@ namespace RevitToolkit
                 // 트랙잭션 시작
 
 
-                ImageTypeOptions imageTypeOption = new ImageTypeOptions(path, false, ImageTypeSource.Link);
+                ImageTypeOptions imageTypeOption = new ImageTypeOptions(path, false, ImageTypeSource.Import);
                 ImageType imageType = ImageType.Create(doc, imageTypeOption);
 
 

@@ -50,6 +50,7 @@ namespace 뀄
         public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, uint uFlags);
 
         UIApplication uiApplication;
+        UIDocument uiDocument;
         EventHandler<DocumentChangedEventArgs> documentChangedHandler;
 
         ExternalEvent externalEvent;
@@ -111,7 +112,7 @@ namespace 뀄
 
             endUser = oEndUser;
 
-            UIDocument uiDocument = uiApplication.ActiveUIDocument;
+            uiDocument = uiApplication.ActiveUIDocument;
 
             Init();
 
@@ -297,7 +298,6 @@ namespace 뀄
                         }
                         case RevitRequestType.UpdateExternalAppConfiguration:
                         {
-                            isRunning = false;
                             Assembly assembly = Assembly.GetAssembly(typeof(뀇));
                             Version version = assembly.GetName().Version;
                             SetExternalAppConfiguration configuration = new SetExternalAppConfiguration()
@@ -1065,11 +1065,11 @@ namespace 뀄
                     oTransaction1.Start(Strings.뀡());
                     Toposolid oTopography = Toposolid.Create(uiApplication.ActiveUIDocument.Document, oVertices, oType, oSelectedLevel.Id);
 
-                    // After this move the middle sample sits at -marker Z. The later move by the
-                    // full marker point brings it to marker height. Example: middle sample 12 ft
-                    // above the minimum and marker Z 0: moved down by 12, then by 0, so the middle
-                    // sample ends at Z 0.
-                    ElementTransformUtils.MoveElement(uiApplication.ActiveUIDocument.Document, oTopography.Id, new XYZ(0, 0, -dTopographyElevation - oCentroid.Z));
+                    // After this move the middle sample sits at Z 0. The later move by the full
+                    // marker point brings it to marker height. Example: middle sample 12 ft above
+                    // the minimum and marker Z 3: moved down by 12, then up by 3, so the middle
+                    // sample ends at Z 3.
+                    ElementTransformUtils.MoveElement(uiApplication.ActiveUIDocument.Document, oTopography.Id, new XYZ(0, 0, -dTopographyElevation));
 
                     Line oAxis = Line.CreateBound(XYZ.Zero, new XYZ(0, 0, 1));
                     double dCounterClockwiseRadians = generateTopographyRequest.RotationAngle * Math.PI / 180;
@@ -1272,7 +1272,7 @@ namespace 뀄
             // Both subscriptions are removed before the bridge closes, so no late document event
             // reaches a closed bridge.
             uiApplication.Application.DocumentChanged -= documentChangedHandler;
-            uiApplication.ActiveUIDocument.Document.DocumentClosing -= DocumentClosing;
+            uiDocument.Document.DocumentClosing -= DocumentClosing;
 
             tabBridge.Close();
 
@@ -1646,21 +1646,28 @@ namespace 뀄
             // the minimum corner to (0,0).
             oOffset = new XYZ(-dMinX, -dMinY, 0);
 
-            using (Transaction oTransaction = new Transaction(oFamilyDocument))
+            // The family document is closed also when building or saving it throws.
+            try
             {
-                oTransaction.Start(Strings.끅());
-                foreach (NorrelioNestedBuildingPart oPart in oBuilding.Children)
+                using (Transaction oTransaction = new Transaction(oFamilyDocument))
                 {
-                    CreateBuildingPartForms(oFamilyDocument, norrelioUnit, oOffset, oPart, dOffsetHeight);
+                    oTransaction.Start(Strings.끅());
+                    foreach (NorrelioNestedBuildingPart oPart in oBuilding.Children)
+                    {
+                        CreateBuildingPartForms(oFamilyDocument, norrelioUnit, oOffset, oPart, dOffsetHeight);
+                    }
+
+                    oTransaction.Commit();
                 }
 
-                oTransaction.Commit();
+                SaveAsOptions oSaveAsOptions = new SaveAsOptions();
+                oSaveAsOptions.OverwriteExistingFile = true;
+                oFamilyDocument.SaveAs(sFamilyPath, oSaveAsOptions);
             }
-
-            SaveAsOptions oSaveAsOptions = new SaveAsOptions();
-            oSaveAsOptions.OverwriteExistingFile = true;
-            oFamilyDocument.SaveAs(sFamilyPath, oSaveAsOptions);
-            oFamilyDocument.Close(false);
+            finally
+            {
+                oFamilyDocument.Close(false);
+            }
             sRFAPath = sFamilyPath;
         }
 

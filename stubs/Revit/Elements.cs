@@ -625,7 +625,7 @@ namespace Autodesk.Revit.DB
 
     public enum ImageTypeSource
     {
-        Link
+        Import
     }
 
     public class ImageTypeOptions
