@@ -8,6 +8,9 @@ using WebSocketSharp;
 using Xunit;
 using 뀄;
 
+// One test at a time: Mono 6.8 can deadlock when the bridge's threads start beside another test's.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RenroRix.ZenlaNia.Tests
 {
     public class TabBridgeTests : IDisposable
