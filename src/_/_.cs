@@ -1775,33 +1775,40 @@ namespace 뀄
                 oCorners[i] = oCorners[i] - oMinCorner;
             }
 
-            using (Transaction oTransaction = new Transaction(oFamilyDocument))
+            // The family document is closed also when building or saving it throws.
+            try
             {
-                oTransaction.Start(Strings.뀭());
-                // The first three corners define the sketch plane. All four lie on it because the
-                // top edge is the base edge moved along one vector.
-                Plane oPlane = Plane.CreateByThreePoints(oCorners[0], oCorners[1], oCorners[2]);
-                SketchPlane oSketchPlane = SketchPlane.Create(oFamilyDocument, oPlane);
-                ReferenceArray oReferences = new ReferenceArray();
-                for (int i = 0; i < oCorners.Count; i++)
+                using (Transaction oTransaction = new Transaction(oFamilyDocument))
                 {
-                    XYZ oFrom = oCorners[i];
-                    // The modulo wraps the last corner back to the first, so the four edges form a
-                    // closed loop for NewExtrusionForm.
-                    XYZ oTo = oCorners[(i + 1) % oCorners.Count];
-                    Line oEdge = Line.CreateBound(oFrom, oTo);
-                    ModelCurve oModelCurve = oFamilyDocument.FamilyCreate.NewModelCurve(oEdge, oSketchPlane);
-                    oReferences.Append(oModelCurve.GeometryCurve.Reference);
+                    oTransaction.Start(Strings.뀭());
+                    // The first three corners define the sketch plane. All four lie on it because the
+                    // top edge is the base edge moved along one vector.
+                    Plane oPlane = Plane.CreateByThreePoints(oCorners[0], oCorners[1], oCorners[2]);
+                    SketchPlane oSketchPlane = SketchPlane.Create(oFamilyDocument, oPlane);
+                    ReferenceArray oReferences = new ReferenceArray();
+                    for (int i = 0; i < oCorners.Count; i++)
+                    {
+                        XYZ oFrom = oCorners[i];
+                        // The modulo wraps the last corner back to the first, so the four edges form a
+                        // closed loop for NewExtrusionForm.
+                        XYZ oTo = oCorners[(i + 1) % oCorners.Count];
+                        Line oEdge = Line.CreateBound(oFrom, oTo);
+                        ModelCurve oModelCurve = oFamilyDocument.FamilyCreate.NewModelCurve(oEdge, oSketchPlane);
+                        oReferences.Append(oModelCurve.GeometryCurve.Reference);
+                    }
+
+                    oFamilyDocument.FamilyCreate.NewExtrusionForm(true, oReferences, oThicknessVector);
+                    oTransaction.Commit();
                 }
 
-                oFamilyDocument.FamilyCreate.NewExtrusionForm(true, oReferences, oThicknessVector);
-                oTransaction.Commit();
+                SaveAsOptions oSaveAsOptions = new SaveAsOptions();
+                oSaveAsOptions.OverwriteExistingFile = true;
+                oFamilyDocument.SaveAs(sFamilyPath, oSaveAsOptions);
             }
-
-            SaveAsOptions oSaveAsOptions = new SaveAsOptions();
-            oSaveAsOptions.OverwriteExistingFile = true;
-            oFamilyDocument.SaveAs(sFamilyPath, oSaveAsOptions);
-            oFamilyDocument.Close(false);
+            finally
+            {
+                oFamilyDocument.Close(false);
+            }
 
             Document oDocument = uiApplication.ActiveUIDocument.Document;
             ElementId oInstanceId;
